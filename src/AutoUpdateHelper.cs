@@ -71,8 +71,7 @@ public static class AutoUpdateHelper
         }
         if (_isWinFormsApplication) //如果是windows窗体程序
         {
-            MethodInvoker mi = System.Windows.Forms.Application.Exit;
-            mi.Invoke();
+            System.Windows.Forms.Application.Exit();
         }
         else
         {
